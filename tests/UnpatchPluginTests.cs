@@ -17,9 +17,11 @@ public class UnpatchPluginTests
     private static readonly ItemData ScatterBolt = Item("Scatter bolt", "$ammo_bolts");
 
     // xunit makes a new instance for each test, so each starts with no patches and no plug-ins.
+    // Patches are removed by owner: UnpatchAll looks each patch method up again by module and
+    // token, which can find another copy of the plug-in's assembly and leave the patch in place.
     public UnpatchPluginTests()
     {
-        new Harmony("tests").UnpatchAll();
+        new Harmony("tests").Unpatch(PrefixMethod, HarmonyPatchType.All, "*");
         Chainloader.PluginInfos.Clear();
     }
 
