@@ -16,7 +16,8 @@ Chainloader.Load(typeof(UnpatchPlugin));
 
 foreach (var (name, ammoType) in new[] { ("Scatter arrow", "$ammo_arrows"), ("Scatter bolt", "$ammo_bolts"), ("Wood arrow", "$ammo_arrows") })
 {
+    var item = new ItemData { m_shared = { m_name = name, m_ammoType = ammoType } };
     RetrieveArrows.Recovered.Clear();
-    for (var i = 0; i < 700; i++) RetrieveArrows.Prefix(new ItemData { m_shared = { m_name = name, m_ammoType = ammoType } });
+    for (var i = 0; i < 700; i++) RetrieveArrows.Prefix(item);
     Console.WriteLine($"{name}: {RetrieveArrows.Recovered.Count} of 700 recovered");
 }
